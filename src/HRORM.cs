@@ -118,10 +118,9 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                                 ent.DeleteObject(O);
                                 ent.SaveChanges();
 
-                                // The copy is written to landscape "100", whatever _landscape the
-                                // row was read from.
+                                // The copy keeps the landscape that the row was read from.
                                 hr_md_orm_object Ob = new hr_md_orm_object();
-                                Ob.landscape = "100";
+                                Ob.landscape = _landscape;
                                 Ob.start_date = SD;
                                 Ob.end_date = DelimitDate;
                                 Ob.@object = OB;
@@ -160,7 +159,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                                     ent.SaveChanges();
 
                                     hr_md_orm_relationship Ob1 = new hr_md_orm_relationship();
-                                    Ob1.landscape = "100";
+                                    Ob1.landscape = _landscape;
                                     Ob1.start_date = SD1;
                                     Ob1.end_date = DelimitDate;
                                     Ob1.@object = OB1;
@@ -198,7 +197,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                                     ent.SaveChanges();
 
                                     hr_md_orm_relationship Ob1 = new hr_md_orm_relationship();
-                                    Ob1.landscape = "100";
+                                    Ob1.landscape = _landscape;
                                     Ob1.start_date = SD1;
                                     Ob1.end_date = DelimitDate;
                                     Ob1.@object = OB1;
@@ -221,9 +220,9 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                                 // only the object and relationship rows.
                                 if (Pair.FirstOrDefault().Value.ToString() == "O")
                                 {
-                                    // This record is deleted and re-inserted with its own end_date
-                                    // and landscape unchanged, so the unit's attribute period is
-                                    // not shortened here.
+                                    // This record is deleted and re-inserted with its landscape
+                                    // unchanged and end_date DelimitDate, as the object and
+                                    // relationship rows are.
                                     var OO = ent.hr_md_orm_o_o.Where(x => x.@object == ObjId && x.start_date.CompareTo(DelimitDate) <= 0 && x.end_date.CompareTo(DelimitDate) >= 0 && x.landscape == _landscape).FirstOrDefault();
                                     var Land = OO.landscape; 
                                     var SD2 = OO.start_date; 
@@ -254,7 +253,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                                     hr_md_orm_o_o OC = new hr_md_orm_o_o();
                                     OC.landscape = Land;
                                     OC.start_date = SD2;
-                                    OC.end_date = ED2;
+                                    OC.end_date = DelimitDate;
                                     OC.@object = OB2;
                                     OC.version = V2;
                                     OC.status = ST2;
@@ -280,9 +279,8 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                                 else if (Pair.FirstOrDefault().Value.ToString() == "P")
                                 {
                                     // As with units, the position attributes are re-inserted with
-                                    // their original landscape and end_date, and only the object
-                                    // and relationship rows are cut. A null OP throws and rolls
-                                    // back.
+                                    // their original landscape and end_date DelimitDate. A null OP
+                                    // throws and rolls back.
                                     var OP = ent.hr_md_orm_o_p.Where(x => x.@object == ObjId && x.start_date.CompareTo(DelimitDate) <= 0 && x.end_date.CompareTo(DelimitDate) >= 0 && x.landscape == _landscape).FirstOrDefault();
                                     var Land1 = OP.landscape; 
                                     var SD3 = OP.start_date; 
@@ -328,7 +326,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                                     hr_md_orm_o_p OC1 = new hr_md_orm_o_p();
                                     OC1.landscape = Land1;
                                     OC1.start_date = SD3;
-                                    OC1.end_date = ED3;
+                                    OC1.end_date = DelimitDate;
                                     OC1.cost_center = CC3;
                                     OC1.@object = OB3;
                                     OC1.version = V3;
@@ -548,9 +546,8 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                         #endregion
                         case "O":
                             #region
-                            // All periods of the linked object are taken, not only today's, so one
-                            // child can appear once per period.
-                            var TextObject = ent.hr_md_orm_object.Where(y => y.landscape == "100" && y.@object == Items.rel_object && y.@class == Items.rel_class).Select(y => new ObjectTree { 
+                            // Only the period of the linked object valid today is taken.
+                            var TextObject = ent.hr_md_orm_object.Where(y => y.landscape == "100" && y.@object == Items.rel_object && y.@class == Items.rel_class && y.start_date.CompareTo(now8) <= 0 && y.end_date.CompareTo(now8) >= 0).Select(y => new ObjectTree { 
                                 id = y.@class + y.@object, 
                                 object_id = y.@object, 
                                 object_type = y.@class, 
@@ -659,12 +656,11 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                         result.landscape = "100";
                         result.is_head_position = (dr["is_head_position"].ToString()=="true");
                         #region
-                        // A position is vacant when no employee link covers today. The bounds are
-                        // strict, so a link starting or ending exactly today does not count and
-                        // the position shows as vacant.
+                        // A position is vacant when no employee link covers today, bounds
+                        // included.
                         if (dr["object_type"].ToString() == "P")
                         {
-                            string val2 = "SELECT * FROM dbo.hr_md_orm_relationship WHERE object=@object_id and rel_class='E' AND class='P' AND rel_dir='A' AND start_date < '" + now8 + "'  AND end_date > '" + now8 + "' ";
+                            string val2 = "SELECT * FROM dbo.hr_md_orm_relationship WHERE object=@object_id and rel_class='E' AND class='P' AND rel_dir='A' AND start_date <= '" + now8 + "'  AND end_date >= '" + now8 + "' ";
                             DataTable dt2 = new DataTable();
                             System.Data.SqlClient.SqlCommand Cmd2 = new System.Data.SqlClient.SqlCommand(val2, Conn);
                             Cmd2.Parameters.AddWithValue("@object_id", dr["object_id"].ToString());
