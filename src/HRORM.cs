@@ -19,11 +19,11 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
     public class HRORM
     {
         /// <summary>
-        /// Both values are static, so every instance shares whatever the latest constructor call
-        /// set. Queries in DeObject use _landscape, while the tree methods use "100" directly.
+        /// Each instance keeps the values its constructor was given. Queries in DeObject use
+        /// _landscape, while the tree methods use "100" directly.
         /// </summary>
-        public static string _landscape { get; set; }
-        public static string _userId { get; set; }
+        public string _landscape { get; set; }
+        public string _userId { get; set; }
         public HRORM(string landscape, string userId)
         {
             _landscape = landscape;
@@ -524,7 +524,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                             r = ent.hr_md_orm_relationship.Where(x => x.landscape == "100" && x.@object == Items.rel_object && x.@class == "P" && x.rel_dir == "A" && x.rel_type == "003" && x.rel_class == "E" && x.start_date.CompareTo(now8) <= 0 && x.end_date.CompareTo(now8) >= 0).FirstOrDefault();
 
                             // If the employee has no master record valid today, FirstOrDefault
-                            // gives null and a null entry is added to the list.
+                            // gives null and no entry is added.
                             result = ent.hr_md_emp_md0001.Where(y => y.landscape == "100" && y.emp_id == Items.rel_object && y.start_date.CompareTo(now8)<=0 && y.end_date.CompareTo(now8)>= 0).Select(y => new ObjectTree{
                                 id="E"+y.emp_id, 
                                 object_id = y.emp_id, 
@@ -541,7 +541,8 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                                 status = Items.status, 
                                 leaf = true
                             }).FirstOrDefault();
-                            ListResult.Add(result);
+                            if (result != null)
+                                ListResult.Add(result);
                             break;
                         #endregion
                         case "O":
@@ -676,15 +677,17 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                         }
                         else
                         {
-                            // Employee text comes from the master record. If none exists, Rows[0]
-                            // throws, and the catch returns the nodes built so far.
-                            string val1 = "SELECT emp_id+' - '+ full_name AS fullname,full_name FROM dbo.hr_md_emp_md0001 WHERE emp_id=@emp_id";
+                            // Employee text comes from the master record, the period valid today
+                            // first. If none exists, Rows[0] throws, and the catch returns the
+                            // nodes built so far.
+                            string val1 = "SELECT emp_id+' - '+ full_name AS fullname,full_name FROM dbo.hr_md_emp_md0001 WHERE emp_id=@emp_id ORDER BY CASE WHEN start_date <= @today AND end_date >= @today THEN 0 ELSE 1 END";
                             DataTable dt1 = new DataTable();
                             System.Data.SqlClient.SqlCommand Cmd3 = new System.Data.SqlClient.SqlCommand(val1, Conn);
                             Cmd3.Parameters.AddWithValue("@emp_id", dr["object_id"].ToString());
+                            Cmd3.Parameters.AddWithValue("@today", now8);
                             new System.Data.SqlClient.SqlDataAdapter(Cmd3).Fill(dt1);
-                            result.text_object = dt1.Rows[0]["fullname"].ToString();
-                            result.text = dt1.Rows[0]["full_name"].ToString();
+                            result.text = dt1.Rows[0]["fullname"].ToString();
+                            result.text_object = dt1.Rows[0]["full_name"].ToString();
                             result.leaf = true;
                         }
                         ListResult.Add(result);
@@ -722,7 +725,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
         + "        object AS object_id ,"
         + "        ( SELECT    icon"
         + "          FROM      dbo.hr_cust_orm_object"
-        + "          WHERE     class = 'O'"
+        + "          WHERE     class = 'O' AND rel_type_to_parent = ''"
         + "        ) AS iconCls ,"
         + "        mo.class AS object_type ,"
         + "        description AS text_object ,"

@@ -92,7 +92,9 @@ namespace Tests
             Obj("200", "P1", "P", "Clerk");
             Link("200", "O1", "O", "002", "P1", "P");
 
-            var result = new HRORM("200", "tester").DeObject("O1", "O", "", "", Today, "0");
+            var orm = new HRORM("200", "tester");
+            new HRORM("100", "other");
+            var result = orm.DeObject("O1", "O", "", "", Today, "0");
 
             Assert.True(result.success);
             Assert.Equal(new[] { "200 " + Today + " 6" }, Rows("SELECT landscape, end_date, count(*) FROM (" + AllRows + ") t GROUP BY 1, 2"));
@@ -195,8 +197,9 @@ namespace Tests
             Obj("100", "P1", "P", "Clerk");
             Link("100", "O0", "O", "001", "O1", "O");
             Link("100", "O0", "O", "001", "O2", "O", Since, Yesterday);
+            Exec("INSERT INTO hr_cust_orm_object VALUES ('O', '002', 'head unit')");
 
-            Assert.Equal(new[] { "OO0", "OO2" }, new HRORM("100", "tester").GetRoot("").Select(n => n.id).OrderBy(s => s));
+            Assert.Equal(new[] { "OO0 unit", "OO2 unit" }, new HRORM("100", "tester").GetRoot("").Select(n => n.id + " " + n.iconCls).OrderBy(s => s));
         }
     }
 }
