@@ -91,8 +91,8 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                     {
                         foreach (var Pair in ListResult)
                         {
-                            string ObjId = Pair.FirstOrDefault().Key.ToString();
-                            string ClassId = Pair.FirstOrDefault().Value.ToString();
+                            string ObjId = Pair.FirstOrDefault().Key;
+                            string ClassId = Pair.FirstOrDefault().Value;
                             // "0" end-dates each collected object on DelimitDate and "1" removes
                             // every record of it. Any other value writes nothing, but the empty
                             // transaction is still committed and success is returned.
@@ -218,7 +218,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                                 // Units ("O") and positions ("P") keep extra attributes in their
                                 // own tables, so these are rewritten as well. Other classes have
                                 // only the object and relationship rows.
-                                if (Pair.FirstOrDefault().Value.ToString() == "O")
+                                if (ClassId == "O")
                                 {
                                     // This record is deleted and re-inserted with its landscape
                                     // unchanged and end_date DelimitDate, as the object and
@@ -276,7 +276,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                                     ent.hr_md_orm_o_o.AddObject(OC);
                                     ent.SaveChanges();
                                 }
-                                else if (Pair.FirstOrDefault().Value.ToString() == "P")
+                                else if (ClassId == "P")
                                 {
                                     // As with units, the position attributes are re-inserted with
                                     // their original landscape and end_date DelimitDate. A null OP
@@ -386,7 +386,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                                     ent.SaveChanges();
                                 }
 
-                                if (Pair.FirstOrDefault().Value.ToString() == "O")
+                                if (ClassId == "O")
                                 {
                                     var OO = ent.hr_md_orm_o_o.Where(x => x.@object == ObjId && x.landscape == _landscape).ToList();
                                     foreach (var oo in OO)
@@ -394,7 +394,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                                         ent.DeleteObject(oo);
                                         ent.SaveChanges();
                                     }
-                                }    else if (Pair.FirstOrDefault().Value.ToString() == "P")
+                                }    else if (ClassId == "P")
                                 {
                                     var OP = ent.hr_md_orm_o_p.Where(x => x.@object == ObjId && x.landscape == _landscape).ToList();
                                     foreach (var oo in OP)
