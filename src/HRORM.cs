@@ -48,15 +48,15 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
             // Only "A"-direction relationships from the given object are children. Dates are
             // strings compared ordinally, so every stored date must share one fixed-width,
             // year-first format for the range tests here and below to hold.
-            var Param = ent.hr_md_orm_relationship.Where(a => a.@class == ObjectClass && a.@object == ObjectID && a.rel_dir == "A" && a.landscape == _landscape).ToList();
+            var Child = ent.hr_md_orm_relationship.Where(a => a.@class == ObjectClass && a.@object == ObjectID && a.rel_dir == "A" && a.landscape == _landscape).ToList();
             if (!string.IsNullOrEmpty(DelimitDate))
-                Param = Param.Where(a => a.end_date.CompareTo(DelimitDate) >= 0).ToList();
-            foreach (hr_md_orm_relationship item in Param)
+                Child = Child.Where(a => a.end_date.CompareTo(DelimitDate) >= 0).ToList();
+            foreach (hr_md_orm_relationship item in Child)
             {
                 // Any direct child of class "E" stops the work before anything is written.
                 // Result.data then carries those employee links so the caller can show who blocks
                 // it.
-                var E = Param.Where(a => a.rel_class == "E");
+                var E = Child.Where(a => a.rel_class == "E");
                 if (E.Count() > 0)
                 {
                     Result.success = false;
@@ -67,10 +67,10 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                 }
                 else
                 {
-                    // Appends every child in Param, and recursively their children, to ListResult.
+                    // Appends these children, and recursively their children, to ListResult.
                     // If a deeper employee is found, Result.success turns false and the method
                     // returns at once.
-                    GetObjectChild(ent, Param, StartDate, EndDate, DelimitDate, ref ListResult, ref Result);
+                    GetObjectChild(ent, Child, StartDate, EndDate, DelimitDate, ref ListResult, ref Result);
                     if (!Result.success)
                         return Result;
                 }
@@ -591,11 +591,11 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                     Database Db = DatabaseFactory.CreateDatabase("ZentaRa_EntlibCon");
                     DataTable dt = new DataTable();
                     System.Data.SqlClient.SqlConnection Conn = new System.Data.SqlClient.SqlConnection(Db.ConnectionString);
-                    string val = "";
+                    string relClassFilter = "";
                     // For structure "O-O*A" only units are listed, with positions and employees
                     // left out.
                     if (rel_structure_code == "O-O*A")
-                        val = "and mr.rel_class='O'";
+                        relClassFilter = "and mr.rel_class='O'";
                     System.Data.SqlClient.SqlCommand Cmd1 = new System.Data.SqlClient.SqlCommand(
         @"SELECT  DISTINCT   mr.rel_object AS object_id ,
            ds.object + ' - ' + ds.description AS text ,
@@ -628,7 +628,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
           AND mr.class = @class_id
           AND mr.rel_dir = 'A' 
           AND mr.start_date <= '" + now8 + @"' 
-          AND mr.end_date >= '" + now8 + @"' " + val + @" ORDER BY rel_class DESC",
+          AND mr.end_date >= '" + now8 + @"' " + relClassFilter + @" ORDER BY rel_class DESC",
           Conn
           );
                     Cmd1.Parameters.AddWithValue("@object_id", @object ?? "");
@@ -661,9 +661,9 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                         // included.
                         if (dr["object_type"].ToString() == "P")
                         {
-                            string val2 = "SELECT * FROM dbo.hr_md_orm_relationship WHERE object=@object_id and rel_class='E' AND class='P' AND rel_dir='A' AND start_date <= '" + now8 + "'  AND end_date >= '" + now8 + "' ";
+                            string vacancySql = "SELECT * FROM dbo.hr_md_orm_relationship WHERE object=@object_id and rel_class='E' AND class='P' AND rel_dir='A' AND start_date <= '" + now8 + "'  AND end_date >= '" + now8 + "' ";
                             DataTable dt2 = new DataTable();
-                            System.Data.SqlClient.SqlCommand Cmd2 = new System.Data.SqlClient.SqlCommand(val2, Conn);
+                            System.Data.SqlClient.SqlCommand Cmd2 = new System.Data.SqlClient.SqlCommand(vacancySql, Conn);
                             Cmd2.Parameters.AddWithValue("@object_id", dr["object_id"].ToString());
                             new System.Data.SqlClient.SqlDataAdapter(Cmd2).Fill(dt2);
                             result.is_vacant = (dt2.Rows.Count <= 0);
@@ -680,9 +680,9 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                             // Employee text comes from the master record, the period valid today
                             // first. If none exists, Rows[0] throws, and the catch returns the
                             // nodes built so far.
-                            string val1 = "SELECT emp_id+' - '+ full_name AS fullname,full_name FROM dbo.hr_md_emp_md0001 WHERE emp_id=@emp_id ORDER BY CASE WHEN start_date <= @today AND end_date >= @today THEN 0 ELSE 1 END";
+                            string employeeSql = "SELECT emp_id+' - '+ full_name AS fullname,full_name FROM dbo.hr_md_emp_md0001 WHERE emp_id=@emp_id ORDER BY CASE WHEN start_date <= @today AND end_date >= @today THEN 0 ELSE 1 END";
                             DataTable dt1 = new DataTable();
-                            System.Data.SqlClient.SqlCommand Cmd3 = new System.Data.SqlClient.SqlCommand(val1, Conn);
+                            System.Data.SqlClient.SqlCommand Cmd3 = new System.Data.SqlClient.SqlCommand(employeeSql, Conn);
                             Cmd3.Parameters.AddWithValue("@emp_id", dr["object_id"].ToString());
                             Cmd3.Parameters.AddWithValue("@today", now8);
                             new System.Data.SqlClient.SqlDataAdapter(Cmd3).Fill(dt1);
@@ -718,7 +718,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
             DataTable dt = new DataTable();
             System.Data.SqlClient.SqlConnection Conn = new System.Data.SqlClient.SqlConnection(Db.ConnectionString);
             List<ObjectTree> ListResult = new List<ObjectTree>();
-            string keyDate2 = Converter.DatetimeToDateStrDB8(DateTime.Today);
+            string now8 = Converter.DatetimeToDateStrDB8(DateTime.Today);
                 new System.Data.SqlClient.SqlDataAdapter(new System.Data.SqlClient.SqlCommand(
         " SELECT  mo.* ,"
         + "        class + object AS id ,"
@@ -732,15 +732,15 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
         + "       description AS text"
         + " FROM    hr_md_orm_object AS mo"
         + " WHERE   class = 'O'"
-        + "       AND start_date <= '" + keyDate2 + "'"
-        + "       AND end_date >= '" + keyDate2 + "'"
+        + "       AND start_date <= '" + now8 + "'"
+        + "       AND end_date >= '" + now8 + "'"
         + "       AND object NOT IN ( SELECT  rel_object AS object" 
         + "                            FROM    dbo.hr_md_orm_relationship"
         + "                            WHERE   rel_class = 'O'"
         + "                                   AND rel_dir = 'A'"
         + "                                   AND rel_type = '001'"
-        + "                                   AND start_date <= '" + keyDate2 + "' "
-        + "                                    AND end_date >= '" + keyDate2 + "' )", Conn)).Fill(dt);
+        + "                                   AND start_date <= '" + now8 + "' "
+        + "                                    AND end_date >= '" + now8 + "' )", Conn)).Fill(dt);
                 foreach (DataRow dr in dt.Rows)
                     ListResult.Add(
                         new ObjectTree { 
