@@ -226,7 +226,6 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                                     var OO = ent.hr_md_orm_o_o.Where(x => x.@object == ObjId && x.start_date.CompareTo(DelimitDate) <= 0 && x.end_date.CompareTo(DelimitDate) >= 0 && x.landscape == _landscape).FirstOrDefault();
                                     var Land = OO.landscape; 
                                     var SD2 = OO.start_date; 
-                                    var ED2 = OO.end_date; 
                                     var OB2 = OO.@object;
                                     var V2 = OO.version; 
                                     var ST2 = OO.status; 
@@ -284,7 +283,6 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                                     var OP = ent.hr_md_orm_o_p.Where(x => x.@object == ObjId && x.start_date.CompareTo(DelimitDate) <= 0 && x.end_date.CompareTo(DelimitDate) >= 0 && x.landscape == _landscape).FirstOrDefault();
                                     var Land1 = OP.landscape; 
                                     var SD3 = OP.start_date; 
-                                    var ED3 = OP.end_date; 
                                     var CC3 = OP.cost_center;
                                     var OB3 = OP.@object;
                                     var V3 = OP.version; 
@@ -442,7 +440,6 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
             MessageResult message = new MessageResult();
             try
             {
-                Dictionary<string, string> ListResult2 = new Dictionary<string, string>();
                 foreach (var Items in ListObject)
                 {
                     ListResult.Add(new Dictionary<string, string> { { Items.rel_object, Items.rel_class } });
@@ -489,11 +486,9 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
         public List<ObjectTree> GetObjectTree(string @object, string @class, string rel_structure_code, string keyDate)
         {
             List<ObjectTree> ListResult = new List<ObjectTree>();
-            MessageResult Message = new MessageResult();
             ZentaRaEntities ent = new ZentaRaEntities();
             string now8 = Converter.DatetimeToDateStrDB8(DateTime.Today);
             DateTime now = Converter.DateStrDB8ToDatetime(now8);
-            Message.type = "S";
             try
             {
                 var RelStr = ent.hr_cust_orm_rel_structure_path.Where(x => x.rel_structure_code == rel_structure_code && x.landscape =="100").ToList();
@@ -570,7 +565,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
                     }
                 }
             }
-            catch(Exception Ex)
+            catch (Exception)
             {
 
             }
@@ -582,7 +577,6 @@ namespace SoldeVex.ZentaRa.Extended.HR.ORM.BusinessComponent.New
             MessageResult Message = new MessageResult();
             ZentaRaEntities ent = new ZentaRaEntities();
             string now8 = Converter.DatetimeToDateStrDB8(DateTime.Today);
-            DateTime now = Converter.DateStrDB8ToDatetime(now8);
             Message.type = "S";
             try
             {
